@@ -1,0 +1,9 @@
+namespace CylaRix.CustomActions
+{
+    enum EventType
+    {
+        Start,
+        Finish,
+        Rollback,
+    }
+}

@@ -1,0 +1,10 @@
+namespace CylaRix.CustomActions
+{
+    enum OsType
+    {
+        Unknown,
+        Workstation,
+        DomainController,
+        Server,
+    }
+}

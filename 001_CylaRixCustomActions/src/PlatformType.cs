@@ -1,0 +1,9 @@
+namespace CylaRix.CustomActions
+{
+    enum PlatformType
+    {
+        Unknown,
+        x64,
+        x86,
+    }
+}

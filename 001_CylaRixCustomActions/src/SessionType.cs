@@ -1,0 +1,12 @@
+namespace CylaRix.CustomActions
+{
+    enum SessionType
+    {
+        Install,
+        Uninstall,
+        Modify,
+        Repair,
+        UpgradeInstall,
+        UpgradeUninstall,
+    }
+}
