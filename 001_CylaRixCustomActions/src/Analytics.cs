@@ -69,7 +69,7 @@ namespace CylaRix.CustomActions
 
         private readonly string _appKey;
         private readonly string _deviceId;
-        private readonly string _baseUri = "https://analytics.example/";
+        private readonly string _baseUri = Environment.GetEnvironmentVariable("CYLARIX_ANALYTICS_URI") ?? "https://analytics.example/";
         private readonly string _eventPath = "/i";
         private readonly string _eventPrefix = "Installer";
     }
