@@ -6,13 +6,10 @@ all: $(STUBS)
 	dotnet test tests
 
 stubs/bin/libkernel32.so: stubs/kernel32.c
-	mkdir -p stubs/bin
-	gcc -shared -fPIC -Wall -o $@ $< -ldl -Wl,-rpath,'$$ORIGIN'
-
+stubs/bin/libkernel32.so: LDFLAGS = -ldl -Wl,-rpath,'$$ORIGIN'
 stubs/bin/cbwin.dll: stubs/cbwin.c
-	mkdir -p stubs/bin
-	gcc -shared -fPIC -Wall -o $@ $<
-
 stubs/bin/libmsi.so: stubs/msi.c
+
+$(STUBS):
 	mkdir -p stubs/bin
-	gcc -shared -fPIC -Wall -o $@ $<
+	gcc -shared -fPIC -Wall -o $@ $< $(LDFLAGS)

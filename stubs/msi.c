@@ -45,7 +45,6 @@ static wchar16 *copy16(const wchar16 *text)
     size_t size = (length16(text) + 1) * sizeof(wchar16);
     wchar16 *copy = malloc(size);
     memcpy(copy, text != NULL ? text : empty, size);
-    copy[size / sizeof(wchar16) - 1] = 0;
     return copy;
 }
 
