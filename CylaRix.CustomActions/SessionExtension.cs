@@ -7,8 +7,8 @@ namespace CylaRix.CustomActions
         public static OsType GetOsType(this Session session)
         {
             OsType type = OsType.Unknown;
-            string windowsBuild = session["MsiNTProductType"];
-            switch (windowsBuild)
+            string productType = session["MsiNTProductType"];
+            switch (productType)
             {
                 case "1":
                     type = OsType.Workstation;

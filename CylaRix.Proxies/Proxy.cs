@@ -112,8 +112,8 @@ namespace CylaRix.Proxies
             {
                 string result = null;
                 var bufferSize = 0;
-                var getError = FindFunction<GetProxyEventDelegate>(_module, "get_proxy_event");
-                var error = getError(null, ref bufferSize);
+                var getEvent = FindFunction<GetProxyEventDelegate>(_module, "get_proxy_event");
+                var error = getEvent(null, ref bufferSize);
                 if (error != ErrorType.Success)
                 {
                     result = $"Failed to get proxy event size with {error}";
@@ -122,7 +122,7 @@ namespace CylaRix.Proxies
                 {
                     var buffer = new StringBuilder(bufferSize);
                     bufferSize = buffer.Capacity;
-                    error = getError(buffer, ref bufferSize);
+                    error = getEvent(buffer, ref bufferSize);
                     if (error != ErrorType.Success)
                     {
                         result = $"Failed to get proxy event with {error}";
