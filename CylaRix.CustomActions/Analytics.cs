@@ -45,14 +45,13 @@ namespace CylaRix.CustomActions
         private string EncodeEvent(EventType type, EventInfo info)
         {
             JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer();
-            EventData eventData = ComposeEventData(type, info);
-            List<EventData> data = new List<EventData> { eventData };
+            List<EventData> data = new List<EventData> { ComposeEventData(type, info) };
             return HttpUtility.UrlEncode(javaScriptSerializer.Serialize(data));
         }
 
         private EventData ComposeEventData(EventType type, EventInfo info)
         {
-            EventData eventData = new EventData
+            return new EventData
             {
                 key = _eventPrefix + info.SessionType + type.ToString(),
                 count = 1,
@@ -64,7 +63,6 @@ namespace CylaRix.CustomActions
                     { "OsVersion", info.OsVersion }
                 }
             };
-            return eventData;
         }
 
         private readonly string _appKey;

@@ -49,8 +49,7 @@ namespace CylaRix.CustomActions
 
         public static string GetProductVersion(this Session session)
         {
-            string version = session["ProductVersion"];
-            return version;
+            return session["ProductVersion"];
         }
 
         public static SessionType GetSessionType(this Session session)
